@@ -11,6 +11,7 @@ public class WrapperTests : IDisposable
     string Game => Path.Combine(dir, "Game.exe");
     string Shortcut => Path.Combine(dir, "data", "Start Menu", "Game.lnk");
     string Resources(string name) => Path.Combine(dir, "Game_Data", "Resources", name);
+    string Log => File.ReadAllText(Path.Combine(dir, "SquirrelWrapper.log"));
 
     public WrapperTests()
     {
@@ -50,6 +51,7 @@ public class WrapperTests : IDisposable
         Assert.True(File.Exists(Resources("unity default resources")));
         Assert.False(File.Exists(Resources("unity_default_resources")));
         Assert.False(File.Exists(Shortcut));
+        Assert.Contains("no Squirrel event matched", Log);
     }
 
     [Fact]
@@ -58,6 +60,7 @@ public class WrapperTests : IDisposable
         Assert.Equal(0, Run("--squirrel-install", "1.0.0"));
         Assert.True(File.Exists(Resources("unity default resources")));
         Assert.Equal(Game, File.ReadAllText(Shortcut));
+        Assert.DoesNotContain("no Squirrel event matched", Log);
     }
 
     [Fact]
@@ -95,5 +98,6 @@ public class WrapperTests : IDisposable
         Run("--squirrel-install", "1.0.0");
         Assert.True(File.Exists(Resources("unity_default_resources")));
         Assert.False(File.Exists(Shortcut));
+        Assert.Contains("ERROR reading appname.txt", Log);
     }
 }
